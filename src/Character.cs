@@ -1022,7 +1022,26 @@ public class Character : MonoBehaviour
 	/// </summary>
 	private IEnumerator DoRandomVideo()
 	{
-		yield break;
+		while (true)
+		{
+			// インターバル時間後に動画表示.
+			float next_time = UnityEngine.Random.Range(randomVideoIntervalMin, randomVideoIntervalMax);
+
+			yield return new WaitForSeconds(next_time);
+
+			if (isShutdown)
+			{
+				yield break;
+			}
+
+			// 設定が無効な場合はスキップ.
+			if (!SaveManager.instance.settings.randomVideoEnabled)
+			{
+				continue;
+			}
+
+			CreateRandomVideo();
+		}
 	}
 
 	/// <summary>
@@ -1172,6 +1191,23 @@ public class Character : MonoBehaviour
 	/// </summary>
 	private void CreateRandomVideo()
 	{
+		if (randomVideo == null &&
+			randomVideoPrefab != null)
+		{
+			CloseMainMenu();
+
+			randomVideo = Instantiate(randomVideoPrefab) as GameObject;
+
+			CreateCanvas();
+
+			randomVideo.transform.SetParent(canvas.transform, false);
+
+			// サムネイル表示後にセリフを再生.
+			RandomVideo randomVideoWidget = randomVideo.GetComponent<RandomVideo>();
+			randomVideoWidget?.LoadThumbnail(PlayVideoVoice);
+
+			randomVideoTime = Time.time + randomVideoAutoCloseTime;
+		}
 	}
 
 	/// <summary>

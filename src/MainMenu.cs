@@ -83,6 +83,15 @@ public class MainMenu : MonoBehaviour
             });
         }
 
+        if (randomVideoToggle != null)
+        {
+            randomVideoToggle.isOn = settings.randomVideoEnabled;
+            randomVideoToggle.onValueChanged.AddListener(value =>
+            {
+                settings.randomVideoEnabled = value;
+            });
+        }
+
         if (shadowToggle != null)
         {
             shadowToggle.isOn = settings.shadowEnabled;
