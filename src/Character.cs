@@ -1313,10 +1313,18 @@ public class Character : MonoBehaviour
 				DateTime start = new DateTime(nowTime.Year, nowTime.Month, nowTime.Day, voiceHour.startHour, 0, 0);
 				DateTime end = new DateTime(nowTime.Year, nowTime.Month, nowTime.Day, voiceHour.endHour, 0, 0);
 
-				// 終了時間が開始時間より前の場合、終了日を翌日にする（たとえば「22:00 ～ 01:00」）
+				// 終了時間が開始時間より前の場合、日をまたぐ範囲とする（たとえば「22:00 ～ 01:00」）
 				if (end < start)
 				{
-					end = end.AddDays(1);
+					// 日付が変わった後なら開始を前日に、それ以外は終了を翌日にする
+					if (nowTime <= end)
+					{
+						start = start.AddDays(-1);
+					}
+					else
+					{
+						end = end.AddDays(1);
+					}
 				}
 
 				// 指定日の範囲内にあるかを確認
@@ -1391,12 +1399,19 @@ public class Character : MonoBehaviour
 				// 終了日付が開始日付より前の場合、年を越える範囲として処理
 				if (voiceEnd < voiceStart)
 				{
-					// 終了日を翌年に変更
-					voiceEnd = voiceEnd.AddYears(1);
+					// 年が明けた後なら開始日を前年に、それ以外は終了日を翌年に変更
+					if (nowTime.Date <= voiceEnd)
+					{
+						voiceStart = voiceStart.AddYears(-1);
+					}
+					else
+					{
+						voiceEnd = voiceEnd.AddYears(1);
+					}
 				}
 
-				// 現在日時が範囲内にあるか確認
-				if (nowTime >= voiceStart && nowTime <= voiceEnd)
+				// 今日が範囲内（終了日の終わりまで）にあるか確認
+				if (nowTime.Date >= voiceStart && nowTime.Date <= voiceEnd)
 				{
 					voices.Add(voiceDate.clip);
 				}
