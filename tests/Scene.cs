@@ -26,6 +26,7 @@ public sealed class Scene : IDisposable
     public Scene(string savedSettings = null, bool serverUp = true)
     {
         Console.SetOut(output);
+        Input.mousePosition = default;
         Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
         if (savedSettings != null) File.WriteAllText(SettingsFile, savedSettings);
         Environment.SetEnvironmentVariable("UNITY_WEB_REDIRECT", $"http://127.0.0.1:{(serverUp ? server.Value : FreePort())}");

@@ -60,7 +60,6 @@ namespace UnityEngine
         {
             var clone = new GameObject(source.name) { tag = source.tag };
             clone.active = false;
-            clone.components.Clear();
             foreach (Component c in source.components) map[c] = clone.Add((Component)Activator.CreateInstance(c.GetType()));
             map[source] = clone;
             clone.transform.SetParent(parent);
