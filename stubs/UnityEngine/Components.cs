@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum CameraClearFlags { SolidColor }
 
     // A perspective camera looking along +z at a screen of 1920x1080 pixels.
     public class Camera : Behaviour
@@ -204,7 +204,7 @@ namespace UnityEngine
         public static int GetMask(params string[] layerNames) => layerNames.Select(n => layers.IndexOf(n)).Where(i => i >= 0).Sum(i => 1 << i);
     }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     public static class Cursor
     {
@@ -218,7 +218,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public class Canvas : Behaviour
     {
