@@ -12,8 +12,8 @@ public class PipeClient : MonoBehaviour
         {
             client.Connect();
 
-            using (StreamWriter writer = new StreamWriter(client))
             using (StreamReader reader = new StreamReader(client))
+            using (StreamWriter writer = new StreamWriter(client))
             {
                 // Without flushing, the greeting stays buffered and both sides wait forever on
                 // ReadLine.

@@ -187,6 +187,8 @@ public class MascotTests
         server.StandardInput.Close();
         client.StandardInput.Close();
         Assert.Contains("[log] Client says: Hello from Unity Client!", server.StandardOutput.ReadToEnd());
-        Assert.Contains("[log] Server response: Hello from Unity Server!", client.StandardOutput.ReadToEnd());
+        string response = client.StandardOutput.ReadToEnd();
+        Assert.Contains("[log] Server response: Hello from Unity Server!", response);
+        Assert.DoesNotContain("[error]", response);
     }
 }
