@@ -314,7 +314,7 @@ namespace UnityEngine
     {
         public static string version = "";
         public static bool quitRequested;
-        static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "mascot");
+        static string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "mascot");
 
         public static string persistentDataPath
         {
