@@ -29,7 +29,7 @@ public class DownloadManager
 
     public string serverVersion { get; private set; }
     public string[] randomVideos { get; private set; }
-    public bool isValidVideos { get; private set; }
+    public bool isValidVideos => randomVideos != null && randomVideos.Length > 0;
 
     public IEnumerator SendCheckVersion(Action cb)
     {
@@ -64,7 +64,6 @@ public class DownloadManager
 
             // One id a line; blank lines are left out.
             randomVideos = www.downloadHandler.text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            isValidVideos = randomVideos.Length > 0;
         }
     }
 }
