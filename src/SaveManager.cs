@@ -75,8 +75,8 @@ public class SaveManager
             string json = File.ReadAllText(path);
             try
             {
-                // A malformed file falls back to defaults instead of throwing.
-                settings = JsonUtility.FromJson<AppSettings>(json);
+                // A malformed or empty file falls back to defaults instead of throwing.
+                settings = JsonUtility.FromJson<AppSettings>(json) ?? new AppSettings();
             }
             catch
             {

@@ -18,6 +18,7 @@ public class SettingsTests
     [Theory]
     [InlineData(null)]
     [InlineData("{\"scale\": 0.9,")]
+    [InlineData("")]
     public void MissingOrMalformedFileGivesDefaults(string file)
     {
         using var scene = new Scene(file);
