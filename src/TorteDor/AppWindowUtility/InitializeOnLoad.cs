@@ -12,7 +12,9 @@ namespace TorteDor.AppWindowUtility {
         [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
         static void Install() {
             // set platform dependent implementation
+#if UNITY_STANDALONE_WIN
             AppWindowUtility.platform = new Windows();
+#endif
         }
     }
 
