@@ -1391,9 +1391,10 @@ public class Character : MonoBehaviour
 			if (voiceDate.StartMonth > 0 && voiceDate.StartDay > 0)
 			{
 				// 開始と終了日を今年の日付に設定
-				DateTime voiceStart = new DateTime(nowTime.Year, voiceDate.StartMonth, voiceDate.StartDay);
+				// A day this year lacks, as 29 February outside leap years, becomes the month's last day.
+				DateTime voiceStart = new DateTime(nowTime.Year, voiceDate.StartMonth, Math.Min(voiceDate.StartDay, DateTime.DaysInMonth(nowTime.Year, voiceDate.StartMonth)));
 				DateTime voiceEnd = (voiceDate.EndMonth > 0 && voiceDate.EndDay > 0)
-					? new DateTime(nowTime.Year, voiceDate.EndMonth, voiceDate.EndDay)
+					? new DateTime(nowTime.Year, voiceDate.EndMonth, Math.Min(voiceDate.EndDay, DateTime.DaysInMonth(nowTime.Year, voiceDate.EndMonth)))
 					: voiceStart; // 終了日が設定されていない場合、開始日と同じ
 
 				// 終了日付が開始日付より前の場合、年を越える範囲として処理

@@ -35,5 +35,6 @@ public class VoiceWindowTests
         Assert.True(Plays(scene, 12, "voiceDates", Dates(yesterday, today)));
         Assert.True(Plays(scene, 12, "voiceDates", Dates(tomorrow, today)));
         Assert.False(Plays(scene, 12, "voiceDates", Dates(tomorrow, yesterday)));
+        Assert.True(Plays(scene, 12, "voiceDates", Dates(new DateTime(2028, 2, 29), today)));
     }
 }
