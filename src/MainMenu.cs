@@ -98,8 +98,11 @@ public class MainMenu : MonoBehaviour
             shadowToggle.onValueChanged.AddListener(value =>
             {
                 settings.shadowEnabled = value;
-                // Requires Initialize to have supplied a character.
-                character.EnableShadow(value);
+
+                if (character != null)
+                {
+                    character.EnableShadow(value);
+                }
             });
         }
 
@@ -208,7 +211,11 @@ public class MainMenu : MonoBehaviour
 
     public void OnTimerButton()
     {
-        character.CreateTimerWidget();
+        if (character != null)
+        {
+            character.CreateTimerWidget();
+        }
+
         OnCloseButton();
     }
 
