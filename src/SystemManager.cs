@@ -16,6 +16,7 @@ public class SystemManager : MonoBehaviour {
         else
         {
             Destroy(gameObject);
+            return;
         }
 
         Initialize();
