@@ -6,13 +6,13 @@ public class PipeServer : MonoBehaviour
 {
     void Start()
     {
-        NamedPipeServerStream server = new NamedPipeServerStream("MyUniquePipe", PipeDirection.InOut);
+        using NamedPipeServerStream server = new NamedPipeServerStream("MyUniquePipe", PipeDirection.InOut);
         Debug.Log("Waiting for client...");
         // This blocks Start, and so the frame, until a client connects.
         server.WaitForConnection();
 
-        StreamReader reader = new StreamReader(server);
-        StreamWriter writer = new StreamWriter(server);
+        using StreamReader reader = new StreamReader(server);
+        using StreamWriter writer = new StreamWriter(server);
         // Flushing each line sends the reply at once, not when buffers fill.
         writer.AutoFlush = true;
 
