@@ -116,6 +116,15 @@ public class RandomVideo : MonoBehaviour
         Destroy(gameObject);
     }
 
+    void OnDestroy()
+    {
+        // The downloaded thumbnail is not freed with the slot, so it goes here.
+        if (thumbnailImage.texture != null)
+        {
+            Destroy(thumbnailImage.texture);
+        }
+    }
+
     void PlayOpenAnimation()
     {
         // Opening relies on the animator's default state playing once enabled.

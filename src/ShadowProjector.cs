@@ -14,6 +14,7 @@ public class ShadowProjector : MonoBehaviour
     [Range(0f, 1f)]
     public float shadowStrength = 0.6f;
     public Color shadowColor;
+    private bool isCreatedRT = false;
 
     void Start()
     {
@@ -23,6 +24,7 @@ public class ShadowProjector : MonoBehaviour
             // buffer.
             shadowRT = new RenderTexture(2048, 2048, 16, RenderTextureFormat.ARGB32);
             shadowRT.Create();
+            isCreatedRT = true;
         }
 
         if (shadowCamera != null)
@@ -43,6 +45,15 @@ public class ShadowProjector : MonoBehaviour
             // material.
             shadowMaterial.SetFloat("_Strength", shadowStrength);
             shadowMaterial.SetColor("_ShadowColor", shadowColor);
+        }
+    }
+
+    void OnDestroy()
+    {
+        // Only the texture made in Start is freed; an assigned one belongs to its asset.
+        if (isCreatedRT)
+        {
+            Destroy(shadowRT);
         }
     }
 }

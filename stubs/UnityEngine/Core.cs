@@ -27,6 +27,7 @@ namespace UnityEngine
                 Console.WriteLine("[destroy] " + go.name);
                 go.DestroyNow();
             }
+            else if (obj is Texture) obj.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object target) { }
