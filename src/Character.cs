@@ -384,9 +384,7 @@ public class Character : MonoBehaviour
 	{
 		// シャットダウン中
 		isShutdown = true;
-		// Only the reference is cleared, so the menu object stays on screen but CheckMouseOver and
-		// dragging no longer treat it as open.
-		mainMenu = null; // メニューを先に破棄してしまう
+		CloseMainMenu(); // メニューを先に破棄してしまう
 
 		// シャットダウンアニメーション再生でゆっくりと消える
 		animator.CrossFade(animationState + "_" + shutdownAnimationName, 0.25f);

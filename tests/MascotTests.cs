@@ -83,7 +83,7 @@ public class MascotTests
     {
         using var scene = new Scene();
         string log = scene.Next("wait 3", "move 960 500", "down 1", "up 1", "click Shutdown", "wait 4.5");
-        Assert.Contains("[animator] Character: Stand_Shutdown\n[audio] Character: shutdown\n[destroy] MainMenu", log);
+        Assert.Contains("[destroy] MainMenu\n[animator] Character: Stand_Shutdown\n[audio] Character: shutdown", log);
         Assert.False(Application.quitRequested);
         Assert.Contains("[quit]", scene.Next("wait 0.6"));
     }
