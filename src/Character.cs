@@ -517,7 +517,7 @@ public class Character : MonoBehaviour
 		if (timerWidget == null &&
 			timerWidgetPrefab != null)
 		{
-			timerWidget = Instantiate(timerWidgetPrefab) as GameObject;
+			timerWidget = Instantiate(timerWidgetPrefab);
 
 			CreateCanvas();
 
@@ -1158,7 +1158,7 @@ public class Character : MonoBehaviour
 		{
 			CloseRandomVideo();
 
-			mainMenu = Instantiate(mainMenuPrefab) as GameObject;
+			mainMenu = Instantiate(mainMenuPrefab);
 
 			CreateCanvas();
 
@@ -1194,7 +1194,7 @@ public class Character : MonoBehaviour
 		{
 			CloseMainMenu();
 
-			randomVideo = Instantiate(randomVideoPrefab) as GameObject;
+			randomVideo = Instantiate(randomVideoPrefab);
 
 			CreateCanvas();
 
@@ -1671,7 +1671,7 @@ public class Character : MonoBehaviour
 		}
 
 		// メニュー操作中はドラッグしない.
-		if ((bool)mainMenu)
+		if (mainMenu)
 		{
 			// The implicit bool conversion of a Unity object is false for a destroyed menu as well
 			// as a null one.
