@@ -357,7 +357,7 @@ public class Character : MonoBehaviour
 			yield return null;
 		}
 		// The loop can end with alpha above 1, so full opacity is set explicitly.
-		SetAlpha((1.0f));
+		SetAlpha(1.0f);
 	}
 
 	// アルファ値の変更
